@@ -1,0 +1,57 @@
+namespace ModImporter
+{
+    /// <summary>支持的游戏。</summary>
+    internal enum GameKind
+    {
+        /// <summary>
+        /// Zero, so default(GameKind) and an unset field mean no game. The seven kinds after it
+        /// match the count in app_sub.
+        /// </summary>
+        Unknown = 0,
+        Stellaris,        // 群星
+        Warhammer3,       // 战锤 3
+        Terraria,         // 泰拉瑞亚
+        Stardew,          // 星露谷
+        Minecraft,        // 我的世界
+        RimWorld,         // 环世界
+        RustedWarfare,    // 铁锈战争
+    }
+
+    /// <summary>按钮样式。</summary>
+    internal enum BtnKind
+    {
+        Primary,
+        Ghost,
+        Danger,
+        Subtle,
+        Accent,
+    }
+
+    /// <summary>图标集。</summary>
+    internal enum Glyph
+    {
+        Planet,
+        Shield,
+        Sword,
+        Leaf,
+        Cube,
+        Grid,
+        Bolt,
+        Download,
+        Folder,
+        FolderOpen,
+        Trash,
+        Refresh,
+        Close,
+        Min,
+        Max,
+        Restore,
+        Check,
+        Chevron,
+        Plus,
+        Search,
+        Scan,
+        Spark,
+        Arrow,
+    }
+}
