@@ -26,13 +26,13 @@ namespace ModImporter
         static Lang() { Load(); Build(); }
 
         // ---- persistence: remembers the language across runs
-        private static string PrefFile()
+        internal static string PrefFile(string name = "lang.txt")
         {
             // Per-user roaming application data folder. A failure to create it is swallowed; Load
             // then finds no file and keeps Chinese, and Save's write fails silently.
             string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MOD导入器");
             try { if (!Directory.Exists(dir)) Directory.CreateDirectory(dir); } catch { }
-            return Path.Combine(dir, "lang.txt");
+            return Path.Combine(dir, name);
         }
         private static void Load()
         {
@@ -96,6 +96,15 @@ namespace ModImporter
             Add("detect", "自动检测", "Auto-detect");
             Add("detect_busy", "检测中…", "Detecting…");
             Add("promo_btn", "AI 创作 MOD", "AI Mod Studio");
+
+            // ---- game names (GameInfo.DisplayName)
+            Add("game_Stellaris", "群星", "Stellaris");
+            Add("game_Warhammer3", "战锤3", "WARHAMMER III");
+            Add("game_Terraria", "泰拉瑞亚", "Terraria");
+            Add("game_Stardew", "星露谷", "Stardew Valley");
+            Add("game_Minecraft", "我的世界", "Minecraft");
+            Add("game_RimWorld", "环世界", "RimWorld");
+            Add("game_RustedWarfare", "铁锈战争", "Rusted Warfare");
 
             // ---- drop zone
             Add("drop_title", "导入 MOD", "Import Mods");

@@ -6,19 +6,6 @@ using System.Drawing.Text;
 
 namespace ModImporter
 {
-    // glyph kinds drawn as clean vector line icons (stroke-based, monoline)
-    internal enum Glyph
-    {
-        Planet, Shield, Sword, Leaf,              // game chips
-        Cube, Grid, Bolt,                          // setting glyphs
-        Download, Folder, FolderOpen, Trash,
-        Refresh, Close, Min, Max, Restore,
-        Check, Chevron, Plus, Scan, Spark, Arrow, Search
-    }
-
-    // button kinds
-    internal enum BtnKind { Ghost, Primary, Accent, Danger, GhostSm }
-
     /// <summary>
     /// Shared palette, fonts and rounded-shape helpers. All sizes passed here are logical units;
     /// callers scale the Graphics by S before drawing.
@@ -36,6 +23,12 @@ namespace ModImporter
         // DPI factor, so all geometry stays in one coordinate system on every display.
         public static float S = 1f;
 
+        // S = primary screen DPI / 96; BuildUi calls this before any size is taken.
+        public static void InitScale()
+        {
+            using (Graphics g = Graphics.FromHwnd(IntPtr.Zero)) S = g.DpiX / 96f;
+        }
+
         // #f0b56b — warm accent
         public static readonly Color Accent = Color.FromArgb(240, 181, 107);
         /// <summary>
@@ -47,18 +40,19 @@ namespace ModImporter
         public static readonly Color AccentInk = Color.FromArgb(26, 21, 15);      // dark ink on the warm fill
 
         public static readonly Color Bg = Color.FromArgb(22, 26, 33);
-        public static readonly Color Bg2 = Color.FromArgb(27, 31, 39);
+        public static readonly Color HeaderTop = Color.FromArgb(27, 31, 39);
         public static readonly Color Panel = Color.FromArgb(31, 37, 45);
         public static readonly Color Card = Color.FromArgb(36, 42, 52);
         public static readonly Color CardHi = Color.FromArgb(46, 54, 66);
         public static readonly Color Inset = Color.FromArgb(18, 22, 28);
+        public static readonly Color InsetHi = Color.FromArgb(23, 28, 35);
         public static readonly Color Border = Color.FromArgb(51, 58, 70);
         public static readonly Color BorderSoft = Color.FromArgb(43, 50, 60);
         public static readonly Color Text = Color.FromArgb(232, 236, 242);
         public static readonly Color TextDim = Color.FromArgb(155, 165, 179);
         public static readonly Color TextMuted = Color.FromArgb(108, 118, 132);
 
-        public static readonly Color Mint = Color.FromArgb(126, 216, 160);
+        public static readonly Color Success = Color.FromArgb(126, 216, 160);
         public static readonly Color Danger = Color.FromArgb(224, 122, 122);
         public static readonly Color Warn = Color.FromArgb(232, 181, 90);
         public static readonly Color Translucent = Color.FromArgb(0, 0, 0, 0);
@@ -108,12 +102,12 @@ namespace ModImporter
         /// <summary>
         /// Size is in points. Each call allocates a new Font that the caller owns.
         /// </summary>
-        public static Font F(float size, FontStyle style)
+        public static Font F(float size, FontStyle style = FontStyle.Regular)
         {
             return new Font(Ui(), size, style, GraphicsUnit.Point);
         }
 
-        public static Font Mono(float size, FontStyle style)
+        public static Font Mono(float size, FontStyle style = FontStyle.Regular)
         {
             return new Font(Mono(), size, style, GraphicsUnit.Point);
         }
@@ -139,7 +133,7 @@ namespace ModImporter
             using (GraphicsPath p = Round(r, rad)) using (SolidBrush b = new SolidBrush(c)) g.FillPath(b, p);
         }
 
-        public static void StrokeRound(Graphics g, RectangleF r, float rad, Color c, float w)
+        public static void StrokeRound(Graphics g, RectangleF r, float rad, Color c, float w = 1f)
         {
             using (GraphicsPath p = Round(r, rad)) using (Pen pen = new Pen(c, w)) g.DrawPath(pen, p);
         }
@@ -151,7 +145,27 @@ namespace ModImporter
             using (GraphicsPath p = Round(r, rad)) using (LinearGradientBrush b = new LinearGradientBrush(r, c1, c2, ang)) g.FillPath(b, p);
         }
 
+        // dashed outline with dash length `dash` (logical units)
+        public static void StrokeDashedRect(Graphics g, RectangleF r, Color c, float w, float dash)
+        {
+            using (Pen pen = new Pen(c, w))
+            {
+                pen.DashPattern = new float[] { dash / w, dash / w };
+                g.DrawRectangle(pen, r.X, r.Y, r.Width, r.Height);
+            }
+        }
+
         // ---------------- text ----------------
+        // readable size for the list's meta line; "" for 0 or less so the part is left out
+        public static string Size(long bytes)
+        {
+            if (bytes <= 0) return "";
+            if (bytes < 1024) return bytes + " B";
+            if (bytes < 1024L * 1024) return (bytes / 1024.0).ToString("0.#") + " KB";
+            if (bytes < 1024L * 1024 * 1024) return (bytes / 1048576.0).ToString("0.#") + " MB";
+            return (bytes / 1073741824.0).ToString("0.##") + " GB";
+        }
+
         public static void Txt(Graphics g, string s, Font f, Color c, RectangleF r, StringAlignment h, StringAlignment v)
         {
             using (SolidBrush b = new SolidBrush(c))

@@ -54,4 +54,25 @@ namespace ModImporter
         Spark,
         Arrow,
     }
+
+    /// <summary>一个导入任务：一个 MOD 文件或文件夹及其所属游戏。</summary>
+    internal class Job
+    {
+        public GameKind Kind;
+        public string SourcePath;
+        public bool IsDirectory;
+        public string Name;
+    }
+
+    /// <summary>已安装面板里的一行。</summary>
+    internal class InstalledMod
+    {
+        public GameKind Kind;
+        public string Name = "";
+        public long Size;
+        public bool External;
+        public string TypeLabel = "";
+        public string InfoLabel = "";
+        public System.Collections.Generic.List<string> Paths = new System.Collections.Generic.List<string>();
+    }
 }
