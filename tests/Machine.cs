@@ -66,9 +66,12 @@ namespace ModImporter.Tests
             Write(Path.Combine(steam, "steamapps", "libraryfolders.vdf"), vdf + "}\n");
         }
 
-        protected static void Click(Control c)
+        protected static void Click(Control c) { Raise(c, "OnClick", EventArgs.Empty); }
+
+        /// <summary>Calls a control's protected On… handler, as a user's input would.</summary>
+        protected static void Raise(Control c, string handler, EventArgs e)
         {
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
         }
 
         protected static T Field<T>(object o, string name)

@@ -103,8 +103,7 @@ namespace ModImporter.Tests
                 var promo = Field<PromoOverlay>(f, "_promo");
                 f.ShowPromoForTest();
                 Assert.True(promo.Visible);
-                typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(f, new object[] { new KeyEventArgs(Keys.Escape) });
+                Raise(f, "OnKeyDown", new KeyEventArgs(Keys.Escape));
                 Assert.False(promo.Visible);
 
                 f.ShowPromoForTest();
@@ -112,8 +111,7 @@ namespace ModImporter.Tests
                 Assert.False(promo.Visible);
 
                 f.ShowPromoForTest();
-                typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(promo, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
+                Raise(promo, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
                 Assert.False(promo.Visible);
             }
         }
