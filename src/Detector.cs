@@ -59,9 +59,10 @@ namespace ModImporter
                     try { if ((File.GetAttributes(sub) & FileAttributes.ReparsePoint) != 0) continue; } // 链接：跳过
                     catch { continue; }
                     GameKind g;
-                    if (missing.TryGetValue(Path.GetFileName(sub), out g))
+                    string name = Path.GetFileName(sub);
+                    if (missing.TryGetValue(name, out g))
                     {
-                        missing.Remove(Path.GetFileName(sub));
+                        missing.Remove(name);
                         res[g] = Paths.ModsIn(g, sub);
                         log(Lang.Fmt("det_add", GameInfo.DisplayName(g), res[g]), 1);
                     }
