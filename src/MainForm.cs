@@ -411,6 +411,7 @@ namespace ModImporter
             RefreshInstalled();
             if (_promo != null) _promo.RefreshLang();
             Invalidate();
+            foreach (Control c in Controls) c.Invalidate(true);
         }
 
         // --- 打开 FenviZa ---

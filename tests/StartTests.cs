@@ -50,7 +50,13 @@ namespace ModImporter.Tests
         {
             using (var f = new MainForm())
             {
+                f.Show();
+                Application.DoEvents();
+                var repainted = new List<Control>();
+                foreach (Control c in new Control[] { All<GameChip>(f)[0], Button(f, "清空") })
+                    c.Invalidated += delegate(object s, InvalidateEventArgs e) { repainted.Add((Control)s); };
                 Click(Button(f, "EN"));
+                Assert.Equal(2, repainted.Distinct().Count());
                 Assert.Equal("Stellaris", All<GameChip>(f)[0].Title);
                 Button(f, "Browse");
                 Button(f, "中");
