@@ -181,11 +181,11 @@ namespace ModImporter
                         g.DrawLine(p, ox + s * 0.14f, oy + tk, ox + s * 0.14f, oy + arm);
                         g.DrawLine(p, ox + tk, oy + s * 0.14f, ox + arm, oy + s * 0.14f);
                         g.DrawLine(p, ox + s * 0.86f, oy + tk, ox + s * 0.86f, oy + arm);
-                        g.DrawLine(p, ox + s * 0.86f - arm, oy + s * 0.14f, ox + s * 0.86f - tk, oy + s * 0.14f);
-                        g.DrawLine(p, ox + s * 0.14f, oy + s * 0.86f - arm, ox + s * 0.14f, oy + s * 0.86f - tk);
+                        g.DrawLine(p, ox + s - arm, oy + s * 0.14f, ox + s - tk, oy + s * 0.14f);
+                        g.DrawLine(p, ox + s * 0.14f, oy + s - arm, ox + s * 0.14f, oy + s - tk);
                         g.DrawLine(p, ox + tk, oy + s * 0.86f, ox + arm, oy + s * 0.86f);
-                        g.DrawLine(p, ox + s * 0.86f, oy + s * 0.86f - arm, ox + s * 0.86f, oy + s * 0.86f - tk);
-                        g.DrawLine(p, ox + s * 0.86f - arm, oy + s * 0.86f, ox + s * 0.86f - tk, oy + s * 0.86f);
+                        g.DrawLine(p, ox + s * 0.86f, oy + s - arm, ox + s * 0.86f, oy + s - tk);
+                        g.DrawLine(p, ox + s - arm, oy + s * 0.86f, ox + s - tk, oy + s * 0.86f);
                         // The centre dot is filled, so its size does not depend on w.
                         using (SolidBrush dot = new SolidBrush(c)) g.FillEllipse(dot, cx - s * 0.07f, cy - s * 0.07f, s * 0.14f, s * 0.14f);
                         break;

@@ -40,6 +40,8 @@ namespace ModImporter
         private ToolTip _tip;
 
         private bool _busy = false;
+        // Folders that archives were extracted to during one HandlePaths; removed when it ends.
+        private List<string> _extracted = new List<string>();
         private bool _detecting = false;
         private bool _detectDone = false;
         // 窗口状态
@@ -1013,6 +1015,8 @@ namespace ModImporter
             }
             finally
             {
+                foreach (string t in _extracted) try { Directory.Delete(t, true); } catch { }
+                _extracted.Clear();
                 _busy = false;
                 _drop.Busy = false;
                 _drop.Invalidate();
@@ -1035,8 +1039,10 @@ namespace ModImporter
                         Log(Lang.Fmt("log_extract_fail", Path.GetFileName(path)), Theme.Danger);
                         return;
                     }
+                    _extracted.Add(tmp);
                     // baseName is passed so that a mod found at the archive root is named after
                     // the archive, not after the generated temp folder.
+                    int before = jobs.Count;
                     Job built = DetectAndBuild(tmp, jobs, baseName);
                     if (built == null)
                     {
@@ -1052,7 +1058,7 @@ namespace ModImporter
                         }
                     }
                     // .rwmod 里什么都没识别出来 → 整个文件当一个 MOD 导入
-                    if (built == null && ext == ".rwmod" && jobs.Count == 0)
+                    if (built == null && ext == ".rwmod" && jobs.Count == before)
                     {
                         jobs.Add(new Job
                         {
@@ -1265,14 +1271,16 @@ namespace ModImporter
             // without one therefore leaves an existing install untouched.
             if (!File.Exists(Path.Combine(j.SourcePath, "descriptor.mod")))
                 throw new Exception(Lang.T("err_no_descriptor"));
-            if (Directory.Exists(dest))
+            // A mod folder that already is dest is left where it is and only re-indexed.
+            bool inPlace = Paths.SameFolder(j.SourcePath, dest);
+            if (Directory.Exists(dest) && !inPlace)
             {
                 // The old folder is removed whole rather than copied over, so files dropped from a
                 // newer version of the mod do not linger.
                 Directory.Delete(dest, true);
                 Log(Lang.Fmt("log_overwrite", safeName), Theme.TextMuted);
             }
-            CopyDirectory(j.SourcePath, dest);
+            if (!inPlace) CopyDirectory(j.SourcePath, dest);
             // The index is named <safeName>.mod and points at mod/<safeName>. ScanStellaris
             // depends on both: it expects <folder>.mod beside each folder and strips the mod
             // prefix from path.
@@ -1287,9 +1295,10 @@ namespace ModImporter
             if (target == null) throw new Exception(Lang.T("err_target_unavailable"));
             string safeName = Sanitize(j.Name);
             string dest = Path.Combine(target, safeName);
-            // An existing folder of the same name is replaced whole.
-            if (Directory.Exists(dest)) Directory.Delete(dest, true);
-            CopyDirectory(j.SourcePath, dest);
+            // An existing folder of the same name is replaced whole, unless it is the source.
+            bool inPlace = Paths.SameFolder(j.SourcePath, dest);
+            if (Directory.Exists(dest) && !inPlace) Directory.Delete(dest, true);
+            if (!inPlace) CopyDirectory(j.SourcePath, dest);
             Records.Add(j.Kind, dest, safeName);
             string note = (j.Kind == GameKind.Stardew) ? Lang.T("note_stardew")
                 : (j.Kind == GameKind.RustedWarfare) ? Lang.T("note_rw")
@@ -1304,8 +1313,9 @@ namespace ModImporter
             if (target == null) throw new Exception(Lang.T("err_target_unavailable"));
             string fileName = Path.GetFileName(j.SourcePath);
             string dest = Path.Combine(target, fileName);
-            // A same-named file already in the target is overwritten.
-            File.Copy(j.SourcePath, dest, true);
+            // A same-named file already in the target is overwritten. A file dropped from the target
+            // itself is not copied onto itself.
+            if (!Paths.SameFolder(j.SourcePath, dest)) File.Copy(j.SourcePath, dest, true);
             Records.Add(kind, dest, fileName);
             string where = Lang.T("where_mods");
             if (kind == GameKind.Warhammer3) where = Lang.T("where_data");

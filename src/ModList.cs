@@ -29,6 +29,7 @@ namespace ModImporter
         {
             Items = items;
             _sel.Clear();
+            _lastClick = -1;
             _scroll = 0;
             if (SelectionChanged != null) SelectionChanged(this, EventArgs.Empty);
             this.Invalidate();

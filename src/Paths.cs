@@ -83,7 +83,7 @@ namespace ModImporter
             return libs;
         }
 
-        private static bool SameFolder(string a, string b)
+        internal static bool SameFolder(string a, string b)
         {
             char[] seps = { '\\', '/' };
             return string.Equals(a.Replace('\\', '/').TrimEnd(seps), b.Replace('\\', '/').TrimEnd(seps), StringComparison.OrdinalIgnoreCase);

@@ -118,6 +118,8 @@ namespace ModImporter
             RectangleF cr = _card;
 
             // 卡片底 + 边光 + 掠光条
+            // The opaque card base goes first, so the glows are laid over it.
+            Theme.FillRoundGradient(g, cr, 16, Color.FromArgb(24, 29, 37), Color.FromArgb(16, 20, 26), 90);
             GraphicsState st = g.Save();
             // The Save/Restore pair limits the rounded clip to the two glow ellipses. Without
             // Restore, all later drawing would also be clipped.
@@ -127,7 +129,6 @@ namespace ModImporter
             using (SolidBrush glow2 = new SolidBrush(Theme.A(10, Color.FromArgb(120, 170, 255))))
                 g.FillEllipse(glow2, cr.Right - 210, cr.Y - 80, 320, 260);
             g.Restore(st);
-            Theme.FillRoundGradient(g, cr, 16, Color.FromArgb(24, 29, 37), Color.FromArgb(16, 20, 26), 90);
             Theme.StrokeRound(g, cr, 16, Theme.A(60, Theme.Accent));
             using (Pen shine = new Pen(Color.FromArgb(18, 255, 255, 255), 1)) g.DrawLine(shine, cr.X + 16, cr.Y + 1.2f, cr.Right - 16, cr.Y + 1.2f);
 

@@ -81,8 +81,12 @@ namespace ModImporter
             // the variable Segoe face it falls back to the generic sans-serif.
             if (!_fam.TryGetValue("ui", out f))
             {
-                FontFamily[] fams = new System.Drawing.Text.InstalledFontCollection().Families;
-                _fam["ui"] = f = Array.Exists(fams, delegate (FontFamily x) { return string.Equals(x.Name, "Segoe UI Variable Display", StringComparison.OrdinalIgnoreCase); }) ? new FontFamily("Segoe UI Variable Display") : FontFamily.GenericSansSerif;
+                using (System.Drawing.Text.InstalledFontCollection ifc = new System.Drawing.Text.InstalledFontCollection())
+                {
+                    FontFamily[] fams = ifc.Families;
+                    _fam["ui"] = f = Array.Exists(fams, delegate (FontFamily x) { return string.Equals(x.Name, "Segoe UI Variable Display", StringComparison.OrdinalIgnoreCase); }) ? new FontFamily("Segoe UI Variable Display") : FontFamily.GenericSansSerif;
+                    foreach (FontFamily x in fams) x.Dispose();
+                }
             }
             return f;
         }
@@ -92,9 +96,13 @@ namespace ModImporter
             FontFamily f;
             if (!_fam.TryGetValue("mono", out f))
             {
-                FontFamily[] fams = new System.Drawing.Text.InstalledFontCollection().Families;
-                // Falls back to Consolas when Cascadia Mono is not among the installed families.
-                _fam["mono"] = f = Array.Exists(fams, delegate (FontFamily x) { return string.Equals(x.Name, "Cascadia Mono", StringComparison.OrdinalIgnoreCase); }) ? new FontFamily("Cascadia Mono") : new FontFamily("Consolas");
+                using (System.Drawing.Text.InstalledFontCollection ifc = new System.Drawing.Text.InstalledFontCollection())
+                {
+                    FontFamily[] fams = ifc.Families;
+                    // Falls back to Consolas when Cascadia Mono is not among the installed families.
+                    _fam["mono"] = f = Array.Exists(fams, delegate (FontFamily x) { return string.Equals(x.Name, "Cascadia Mono", StringComparison.OrdinalIgnoreCase); }) ? new FontFamily("Cascadia Mono") : new FontFamily("Consolas");
+                    foreach (FontFamily x in fams) x.Dispose();
+                }
             }
             return f;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,6 +25,13 @@ namespace ModImporter.Tests
                 IntPtr handle = f.Handle;
                 f.RunDetectForTest();
                 Assert.Equal("检测中…", Field<PillButton>(f, "_detectBtn").Text);
+                // The button's scan glyph has all four reticle corners closed.
+                using (var bmp = new Bitmap(100, 100))
+                {
+                    using (Graphics g = Graphics.FromImage(bmp)) Ico.Draw(g, Glyph.Scan, new RectangleF(0, 0, 100, 100), Color.White, 2f);
+                    foreach (Point p in new[] { new Point(14, 14), new Point(80, 14), new Point(14, 80), new Point(80, 86), new Point(86, 80) })
+                        Assert.True(bmp.GetPixel(p.X, p.Y).A > 0, p.ToString());
+                }
                 DateTime end = DateTime.Now.AddSeconds(30);
                 while (!f.DetectDone && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(10); }
 

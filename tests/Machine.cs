@@ -74,6 +74,21 @@ namespace ModImporter.Tests
             typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
         }
 
+        /// <summary>Runs act while Shift is held down on the display, as a user's shift-click would.</summary>
+        protected static void WithShift(Form f, Action act)
+        {
+            f.Activate();
+            Process.Start("xdotool", "keydown shift").WaitForExit();
+            try
+            {
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (Control.ModifierKeys != Keys.Shift && DateTime.Now < end) Application.DoEvents();
+                Assert.Equal(Keys.Shift, Control.ModifierKeys);
+                act();
+            }
+            finally { Process.Start("xdotool", "keyup shift").WaitForExit(); }
+        }
+
         protected static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);

@@ -92,8 +92,13 @@ namespace ModImporter.Tests
                 Assert.Equal(Lang.T("type_no_index"), list.Items[2].TypeLabel);
                 Assert.Equal("群星 · 3", Field<Card>(f, "_rightCard").Badge);
 
+                // A shift-click after the list shrinks starts afresh from that row.
+                f.Show();
+                Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, 2 * 52 + 10, 0));
                 f.TestSelect(GameKind.RimWorld);
                 Assert.Equal(new[] { "Fixed Core" }, list.Items.Select(m => m.Name));
+                WithShift(f, delegate { Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, 10, 0)); });
+                Assert.Equal(new[] { "Fixed Core" }, list.Selected.Select(m => m.Name));
 
                 f.TestSelect(GameKind.RustedWarfare);
                 Assert.Equal(new[] { "Plain Units", "Tank Pack" }, list.Items.Select(m => m.Name));
