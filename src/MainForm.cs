@@ -1272,7 +1272,7 @@ namespace ModImporter
             if (!File.Exists(Path.Combine(j.SourcePath, "descriptor.mod")))
                 throw new Exception(Lang.T("err_no_descriptor"));
             // A mod folder that already is dest is left where it is and only re-indexed.
-            bool inPlace = Paths.SameFolder(j.SourcePath, dest);
+            bool inPlace = Paths.SamePath(j.SourcePath, dest);
             if (Directory.Exists(dest) && !inPlace)
             {
                 // The old folder is removed whole rather than copied over, so files dropped from a
@@ -1296,7 +1296,7 @@ namespace ModImporter
             string safeName = Sanitize(j.Name);
             string dest = Path.Combine(target, safeName);
             // An existing folder of the same name is replaced whole, unless it is the source.
-            bool inPlace = Paths.SameFolder(j.SourcePath, dest);
+            bool inPlace = Paths.SamePath(j.SourcePath, dest);
             if (Directory.Exists(dest) && !inPlace) Directory.Delete(dest, true);
             if (!inPlace) CopyDirectory(j.SourcePath, dest);
             Records.Add(j.Kind, dest, safeName);
@@ -1315,7 +1315,7 @@ namespace ModImporter
             string dest = Path.Combine(target, fileName);
             // A same-named file already in the target is overwritten. A file dropped from the target
             // itself is not copied onto itself.
-            if (!Paths.SameFolder(j.SourcePath, dest)) File.Copy(j.SourcePath, dest, true);
+            if (!Paths.SamePath(j.SourcePath, dest)) File.Copy(j.SourcePath, dest, true);
             Records.Add(kind, dest, fileName);
             string where = Lang.T("where_mods");
             if (kind == GameKind.Warhammer3) where = Lang.T("where_data");

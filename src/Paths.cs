@@ -76,14 +76,14 @@ namespace ModImporter
                 {
                     // vdf escapes backslashes: "D:\\SteamLibrary"
                     string lib = m.Groups[1].Value.Replace("\\\\", "\\");
-                    if (!libs.Exists(delegate (string x) { return SameFolder(x, lib); })) libs.Add(lib);
+                    if (!libs.Exists(delegate (string x) { return SamePath(x, lib); })) libs.Add(lib);
                 }
             }
             catch { }
             return libs;
         }
 
-        internal static bool SameFolder(string a, string b)
+        internal static bool SamePath(string a, string b)
         {
             char[] seps = { '\\', '/' };
             return string.Equals(a.Replace('\\', '/').TrimEnd(seps), b.Replace('\\', '/').TrimEnd(seps), StringComparison.OrdinalIgnoreCase);
