@@ -93,7 +93,7 @@ namespace ModImporter
             // Presses in the rightmost 14 px go to the scrollbar, a wider target than the 3 px bar
             // drawn.
             int bx = (int)(W - 14);
-            if (Items.Count * RowH > H && lp.X >= bx)
+            if (ContentH > H && lp.X >= bx)
             {
                 int track = (int)H - 8;
                 // Track and thumb must match OnPaint and UpdateBarDrag. With H 200 and 10 rows
@@ -222,13 +222,12 @@ namespace ModImporter
                 InstalledMod m = Items[i];
                 Color nameC = m.External ? Theme.TextDim : Theme.Text;
                 Theme.Txt(g, m.Name, Theme.F(9.5f, FontStyle.Bold), nameC, row.X + 16, row.Y + 9);
-                string tag = m.TypeLabel;
                 string size = Theme.Size(m.Size);
-                string score = m.InfoLabel;
-                string meta = tag;
+                string info = m.InfoLabel;
+                string meta = m.TypeLabel;
                 // Empty size or info parts are left out; the type label is always shown.
                 if (size != "") meta += "   ·   " + size;
-                if (score != "") meta += "   ·   " + score;
+                if (info != "") meta += "   ·   " + info;
                 Theme.Txt(g, meta, Theme.F(8f), m.External ? Color.FromArgb(96, 107, 122) : Theme.TextMuted,
                     row.X + 16, row.Y + 29);
                 Ico.Draw(g, Glyph.Folder, new RectangleF(row.Right - 26, row.Y + 18, 15, 15),
