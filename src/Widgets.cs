@@ -152,9 +152,9 @@ namespace ModImporter
                 return;
             }
 
-            // GhostSm — text-only small action
+            // Subtle — text-only small action
             if (_hover) Theme.FillRound(g, rfull, rad, Theme.CardHi);
-            // GhostSm has no border and a background only on hover. Lead is not drawn.
+            // Subtle has no border and a background only on hover. Lead is not drawn.
             Theme.Txt(g, Text, Theme.F(8.5f, FontStyle.Regular), en ? (_hover ? Theme.Accent : Theme.TextDim) : Theme.TextMuted, new RectangleF(0, 0, wid, hi), StringAlignment.Center, StringAlignment.Center);
         }
     }
@@ -284,7 +284,7 @@ namespace ModImporter
             if (_checked) Ico.Draw(g, Glyph.Check, box, Theme.Accent, 1.4f);
             // The label starts 7 units right of the box. Its y reuses the box size, so the text
             // top lines up with the box top.
-            Theme.Txt(g, Label, Theme.F(8.5f, FontStyle.Regular), Enabled ? (_checked ? Theme.Text : Theme.TextDim) : Theme.TextMuted, sz + 7f, (hi - 15f) / 2f);
+            Theme.Txt(g, Label, Theme.F(8.5f, FontStyle.Regular), Enabled ? (_checked ? Theme.Text : Theme.TextDim) : Theme.TextMuted, sz + 7f, top);
         }
     }
 }
