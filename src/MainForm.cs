@@ -492,11 +492,11 @@ namespace ModImporter
             SB(_openBtn, rightEdge, 138, openW, 38);
 
             // 下部：日志卡片
-            int logTop = 36;
+            int footH = 36;
             // The log takes 19% of H, kept within 112–150. At H = 820 it is 150 high at y 622,
             // ending 12 units above the 36-unit footer.
             int logH = Math.Max(112, Math.Min(150, (int)(H * 0.19)));
-            int logY = H - logTop - 12 - logH;
+            int logY = H - footH - 12 - logH;
 
             // 中部：拖放区 + 右侧 MOD 列表（吃掉中间剩余高度）
             int midTop = 192;
@@ -504,10 +504,9 @@ namespace ModImporter
             int midH = Math.Max(180, logY - midTop - 14);
 
             int innerW = W - pad * 2;
-            int availW = innerW;
             // 45.5% of the width left after the 14-unit gap goes to the drop card. At W = 1200
             // that is 517, leaving 621 for the list card.
-            int dropW = (int)((availW - 14) * 0.455f);
+            int dropW = (int)((innerW - 14) * 0.455f);
             SB(_drop, pad, midTop, dropW, midH);
 
             // 拖放区内的按钮
