@@ -1617,19 +1617,19 @@ namespace ModImporter
             {
                 string manifest = Path.Combine(dir, "manifest.json");
                 if (!File.Exists(manifest)) continue;
-                string folder = Path.GetFileName(dir);
+                string name = Path.GetFileName(dir);
                 try
                 {
                     string txt = File.ReadAllText(manifest);
                     // The first "Name": "..." pair anywhere in the manifest is used. A blank value
                     // keeps the folder name.
                     var m = Regex.Match(txt, "\"Name\"[ \\t]*:[ \\t]*\"([^\"]*)\"");
-                    if (m.Success && m.Groups[1].Value.Trim() != "") folder = m.Groups[1].Value;
+                    if (m.Success && m.Groups[1].Value.Trim() != "") name = m.Groups[1].Value;
                 }
                 catch { }
                 var item = new InstalledMod();
                 item.Kind = GameKind.Stardew;
-                item.Name = folder;
+                item.Name = name;
                 item.Size = DirSize(dir);
                 item.TypeLabel = Lang.T("type_smapi");
                 item.InfoLabel = Path.GetFileName(dir);
@@ -1715,17 +1715,17 @@ namespace ModImporter
                 }
                 if (builtIn) continue;
                 if (!File.Exists(Path.Combine(dir, "About", "About.xml"))) continue;
-                string folder = folderName;
+                string name = folderName;
                 try
                 {
                     string txt = File.ReadAllText(Path.Combine(dir, "About", "About.xml"));
                     var m = Regex.Match(txt, "<name>([^<]+)</name>");
-                    if (m.Success && m.Groups[1].Value.Trim() != "") folder = m.Groups[1].Value.Trim();
+                    if (m.Success && m.Groups[1].Value.Trim() != "") name = m.Groups[1].Value.Trim();
                 }
                 catch { }
                 var item = new InstalledMod();
                 item.Kind = GameKind.RimWorld;
-                item.Name = folder;
+                item.Name = name;
                 item.Size = DirSize(dir);
                 item.TypeLabel = Lang.T("type_rim");
                 item.InfoLabel = folderName;
