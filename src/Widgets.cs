@@ -282,8 +282,7 @@ namespace ModImporter
             Theme.FillRound(g, box, 4f, bg);
             Theme.StrokeRound(g, box, 4f, bd, 1f);
             if (_checked) Ico.Draw(g, Glyph.Check, box, Theme.Accent, 1.4f);
-            // The label starts 7 units right of the box. Its y reuses the box size, so the text
-            // top lines up with the box top.
+            // The label starts 7 units right of the box, and its top is the box's top.
             Theme.Txt(g, Label, Theme.F(8.5f, FontStyle.Regular), Enabled ? (_checked ? Theme.Text : Theme.TextDim) : Theme.TextMuted, sz + 7f, top);
         }
     }
