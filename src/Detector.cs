@@ -29,7 +29,7 @@ namespace ModImporter
             foreach (GameKind g in GameInfo.All)
             {
                 string p = null;
-                try { p = Paths.Resolve(g); } catch { }
+                try { p = Paths.Resolve(g, libs); } catch { }
                 if (p != null)
                 {
                     res[g] = p;

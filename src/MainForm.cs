@@ -807,10 +807,11 @@ namespace ModImporter
         {
             // 目标直接指向游戏自身的 mod 文件夹，不另外创建子文件夹。
             Dictionary<GameKind, string> saved = Detector.LoadTargets();
+            List<string> libs = Paths.SteamLibraries();
             foreach (GameKind g in GameInfo.All)
             {
                 string v = null;
-                try { v = Paths.Resolve(g); } catch { v = null; }
+                try { v = Paths.Resolve(g, libs); } catch { v = null; }
                 string sv;
                 // A saved path wins over the guessed one, but only while that folder still exists.
                 if (saved.TryGetValue(g, out sv) && Directory.Exists(sv))

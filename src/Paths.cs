@@ -11,8 +11,11 @@ namespace ModImporter
     /// </summary>
     internal static class Paths
     {
-        /// <summary>The game's own mod folder, or null when the game is not present.</summary>
-        public static string Resolve(GameKind kind)
+        /// <summary>
+        /// The game's own mod folder, or null when the game is not present. libs: the Steam
+        /// libraries when the caller has read them already; null reads them here.
+        /// </summary>
+        public static string Resolve(GameKind kind, List<string> libs = null)
         {
             // A game counts as present when the folder that holds its mods folder exists; the
             // mods folder itself may still be missing.
@@ -23,7 +26,7 @@ namespace ModImporter
             else if (kind == GameKind.Minecraft) { home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".minecraft"); mods = "mods"; }
             if (home != null) return Directory.Exists(home) ? Path.Combine(home, mods) : null;
 
-            string install = FindInstall(InstallFolder(kind));
+            string install = FindInstall(InstallFolder(kind), libs ?? SteamLibraries());
             return install == null ? null : ModsIn(kind, install);
         }
 
@@ -46,10 +49,10 @@ namespace ModImporter
         }
 
         /// <summary>steamapps\common\&lt;folder&gt; in the first Steam library that has it.</summary>
-        private static string FindInstall(string folder)
+        private static string FindInstall(string folder, List<string> libs)
         {
             if (folder == null) return null;
-            foreach (string lib in SteamLibraries())
+            foreach (string lib in libs)
             {
                 string dir = Path.Combine(lib, "steamapps", "common", folder);
                 if (Directory.Exists(dir)) return dir;
@@ -97,7 +100,7 @@ namespace ModImporter
         {
             try
             {
-                string install = FindInstall("Stellaris");
+                string install = FindInstall("Stellaris", SteamLibraries());
                 if (install != null)
                 {
                     string json = File.ReadAllText(Path.Combine(install, "launcher-settings.json"));
